@@ -61,10 +61,12 @@ namespace ThermoFisher.CommonCore.Regression
             {
                 case RegressionMethod.Linear:
                 case RegressionMethod.LinearLogLog:
+                case RegressionMethod.LogLogLinear:
                     minCount = 2;
                     break;
                 case RegressionMethod.Quadratic:
                 case RegressionMethod.ConstrainedCurve:
+                case RegressionMethod.LogLogQuadratic:
                     minCount = 3;
                     break;
                 case RegressionMethod.Cubic:
@@ -248,6 +250,7 @@ namespace ThermoFisher.CommonCore.Regression
             {
                 case RegressionMethod.Linear:
                 case RegressionMethod.LinearLogLog:
+                case RegressionMethod.LogLogLinear:
                     switch (origin)
                     {
                         default:
@@ -280,6 +283,7 @@ namespace ThermoFisher.CommonCore.Regression
                     break;
                 case RegressionMethod.Quadratic:
                 case RegressionMethod.ConstrainedCurve:
+                case RegressionMethod.LogLogQuadratic:
                     switch (origin)
                     {
                         default:
