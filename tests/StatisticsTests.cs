@@ -1,0 +1,28 @@
+namespace ThermoFisher.CommonCore.Regression.Tests
+{
+    using Xunit;
+
+    public class StatisticsTests
+    {
+        [Fact]
+        public void AverageKeepsPlainAndWeightedMeans()
+        {
+            var average = new Average();
+            average.Add(2);
+            var copy = (Average)average.Clone();
+            average.Add(new[] { 4.0, 6 });
+
+            Assert.Equal(4, average.SimpleAverage, 12);
+            Assert.Equal(4.5, average.WeightedAverage, 12);
+            Assert.Equal(3, average.PointsAveraged);
+            Assert.Equal(1, copy.PointsAveraged);
+        }
+
+        [Fact]
+        public void PercentRelativeStandardDeviationIsSdOverMean()
+        {
+            Assert.Equal(47.140452, Statistics.PercentRelativeStandardDeviation(new[] { 2.0, 4 }), 6);
+            Assert.Equal(0, Statistics.PercentRelativeStandardDeviation(new[] { 3.0 }));
+        }
+    }
+}
