@@ -32,7 +32,7 @@ namespace ThermoFisher.CommonCore.Regression
                     // instead of only X and Y.
                     if (WeightingIndex == Weighting.OneOverSigma2)
                     {
-                        BuildOneOverSigma2Weights(calibrationLevels);
+                        BuildOneOverSigma2Weights(calibrationLevels, origin);
                     }
                     else
                     {
@@ -106,7 +106,7 @@ namespace ThermoFisher.CommonCore.Regression
         /// at least two included replicates. Example: responses 2 and 4 give variance 2, so weight
         /// 0.5.
         /// </summary>
-        private void BuildOneOverSigma2Weights(ReadOnlyCollection<ILevelReplicates> calibrationLevels)
+        private void BuildOneOverSigma2Weights(ReadOnlyCollection<ILevelReplicates> calibrationLevels, Origin origin)
         {
             var first = true;
             double baseAmount, amount, responseRatio;
@@ -114,7 +114,7 @@ namespace ThermoFisher.CommonCore.Regression
             var amountHold = -1.0;
             var responseSum = 0.0;
             var count = 0;
-            var at = 0;
+            var at = origin == Origin.Zero ? 1 : 0;
             var levelIndex = 0;
             var replicateIndex = 0;
             Regression.CalGetIncluded(calibrationLevels,
@@ -122,8 +122,8 @@ namespace ThermoFisher.CommonCore.Regression
                 out baseAmount, out amount, out responseRatio);
 
             // Entries are read one beyond the last, and the fetch uses -1 as a base amount that
-            // never matches, so the final group is closed. This relies on Y[i] being in the same
-            // order as the included replicates.
+            // never matches, so the final group is closed. Y[i] holds the included replicates in
+            // order, after the (0, 0) point that Origin.Zero puts first, which keeps its weight of 1.
             do
             {
                 if (first)

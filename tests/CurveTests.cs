@@ -43,12 +43,13 @@ namespace ThermoFisher.CommonCore.Regression.Tests
         [InlineData(Weighting.OneOverY, 0.137163, 1.963103)]
         [InlineData(Weighting.OneOverY2, 0.132812, 1.958749)]
         [InlineData(Weighting.OneOverSigma2, 0.130693, 1.971287)]
-        public void WeightingChangesTheLinearFit(Weighting weighting, double intercept, double slope)
+        [InlineData(Weighting.OneOverSigma2, 0.126292, 1.973938, Origin.Zero)]
+        public void WeightingChangesTheLinearFit(Weighting weighting, double intercept, double slope, Origin origin = Origin.Nonzero)
         {
-            // Level variances are 0.02, 0.18 and 0.32 for 1/sigma^2.
+            // Level variances are 0.02, 0.18 and 0.32 for 1/sigma^2; the (0, 0) point of Origin.Zero keeps weight 1.
             var levels = Levels.Of(new[] { 1.0, 2.0, 2.2 }, new[] { 2.0, 3.8, 4.4 }, new[] { 4.0, 8.4, 7.6 });
 
-            var curve = Calibration.CreateCalibrationCurve(levels, RegressionMethod.Linear, Origin.Nonzero, weighting);
+            var curve = Calibration.CreateCalibrationCurve(levels, RegressionMethod.Linear, origin, weighting);
 
             Assert.True(curve.Ok);
             Assert.Equal(intercept, curve.PredictedResponseRatio(0), 6);
