@@ -267,7 +267,7 @@ namespace ThermoFisher.CommonCore.Regression
                 {
                     // deviations the same, bisect again
                     x1 = 0.5 * (x0 + x1);
-                    v1 = this.PredictedResponseRatio(newAmount);
+                    v1 = this.PredictedResponseRatio(x1);
                     minDev1 = Math.Abs(responseRatio - v1);
                 }
 
@@ -306,7 +306,7 @@ namespace ThermoFisher.CommonCore.Regression
             var clone = (CubicSpline)this.MemberwiseClone();
             this.CopyTo(clone);
             // MemberwiseClone would share the Z array, so it is copied explicitly.
-            clone._z = this._z.Clone() as double[];
+            clone._z = this._z?.Clone() as double[];
             return clone;
         }
     }

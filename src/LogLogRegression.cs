@@ -88,6 +88,17 @@ namespace ThermoFisher.CommonCore.Regression
 
                 equation.Append(this.A1.ToString("g6", CultureInfo.CurrentCulture));
                 equation.Append(Properties.Resources.LogXMessage);
+                if (this.A2 != 0)
+                {
+                    if (this.A2 > 0)
+                    {
+                        equation.Append("+");
+                    }
+
+                    equation.Append(this.A2.ToString("g6", CultureInfo.CurrentCulture));
+                    equation.Append(Properties.Resources.LogXMessage);
+                    equation.Append("^2");
+                }
                 return equation.ToString();
             }
         }

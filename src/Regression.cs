@@ -431,8 +431,8 @@ namespace ThermoFisher.CommonCore.Regression
             that.A0 = A0;
             that.A1 = A1;
             that.A2 = A2;
-            // The outer-array Clone is shallow, so the inner rows stay shared between the copies.
-            that._invertedXPrimeX = (double[][])_invertedXPrimeX.Clone();
+            // Each row is copied too, so a refit of one copy leaves the other's matrix alone.
+            that._invertedXPrimeX = Array.ConvertAll(_invertedXPrimeX, row => (double[])row.Clone());
             that.RSquared = RSquared;
             if (_w != null)
             {

@@ -103,8 +103,8 @@ namespace ThermoFisher.CommonCore.Regression
 
         /// <summary>
         /// Gives each level the weight 1/variance of its replicate responses, so every level needs
-        /// at least two included replicates. Example: responses 2 and 4 give variance 2, so weight
-        /// 0.5.
+        /// at least two included replicates that differ. Example: responses 2 and 4 give variance
+        /// 2, so weight 0.5.
         /// </summary>
         private void BuildOneOverSigma2Weights(ReadOnlyCollection<ILevelReplicates> calibrationLevels, Origin origin)
         {
@@ -150,6 +150,10 @@ namespace ThermoFisher.CommonCore.Regression
                     {
                         var testMean = Y[i] - responseMean;
                         residualsSquared += testMean * testMean;
+                    }
+                    if (residualsSquared == 0.0)
+                    {
+                        throw new AnalysisException(Resources.WeightingExceptionMessage);
                     }
                     var weight = (count - 1) / residualsSquared;
                     for (var i = at - count; i < at; i++)

@@ -23,7 +23,7 @@ namespace ThermoFisher.CommonCore.Regression
             }
             if (n > 1)
             {
-                s = Math.Sqrt((n * sumOfSquares - sum * sum) / (n * (n - 1)));
+                s = Math.Sqrt(Math.Max(0.0, (n * sumOfSquares - sum * sum) / (n * (n - 1.0))));
             }
             if (Math.Abs(sum) > 0.001)
             {

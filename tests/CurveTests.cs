@@ -4,6 +4,7 @@ namespace ThermoFisher.CommonCore.Regression.Tests
 
     using ThermoFisher.CommonCore.Data;
     using ThermoFisher.CommonCore.Data.Business;
+    using ThermoFisher.CommonCore.Data.Interfaces;
     using ThermoFisher.CommonCore.Regression.Properties;
     using Xunit;
 
@@ -73,6 +74,17 @@ namespace ThermoFisher.CommonCore.Regression.Tests
             {
                 Assert.Equal(7, curve.PredictedAmount(147), 6);
             }
+        }
+
+        [Fact]
+        public void LogLogQuadraticEquationShowsTheSquareTerm()
+        {
+            // log y = log x + 0.5 (log x)^2 at log x = 0, 1, 2, 3.
+            var levels = Levels.Of(new[] { 1.0, 1 }, new[] { 10.0, 31.6227766016838 }, new[] { 100.0, 1e4 }, new[] { 1000.0, 31622776.6016838 });
+
+            var curve = Calibration.CreateCalibrationCurve(levels, RegressionMethod.LogLogQuadratic, Origin.Nonzero, Weighting.None);
+
+            Assert.EndsWith("+0.5" + Resources.LogXMessage + "^2", curve.Equation);
         }
 
         [Fact]
@@ -153,17 +165,23 @@ namespace ThermoFisher.CommonCore.Regression.Tests
         [InlineData(RegressionMethod.Linear, new[] { 5.0 })]
         [InlineData(RegressionMethod.LocallyWeighted, new[] { 1.0, 2, 3 })]
         [InlineData(RegressionMethod.Average, new[] { 0.0, 1, 2 })]
+        [InlineData(RegressionMethod.CubicSpline, new[] { 5.0 })]
         public void TooFewPointsLeaveTheCurveNotOk(RegressionMethod method, double[] amounts)
         {
             var levels = Levels.Of(amounts.Select(a => new[] { a, 2 * a }).ToArray());
 
-            Assert.False(Calibration.CreateCalibrationCurve(levels, method, Origin.Nonzero, Weighting.None).Ok);
+            var curve = Calibration.CreateCalibrationCurve(levels, method, Origin.Nonzero, Weighting.None);
+
+            Assert.False(curve.Ok);
+            Assert.False(((IRegression)((System.ICloneable)curve).Clone()).Ok);
         }
 
-        [Fact]
-        public void OneOverSigmaSquaredNeedsTwoReplicatesPerLevel()
+        [Theory]
+        [InlineData(new[] { 2.0 })]
+        [InlineData(new[] { 2.0, 2 })]
+        public void OneOverSigmaSquaredNeedsTwoDifferingReplicatesPerLevel(double[] firstResponses)
         {
-            var levels = Levels.Of(new[] { 1.0, 2 }, new[] { 2.0, 4 }, new[] { 4.0, 8 });
+            var levels = Levels.Of(new[] { 1.0 }.Concat(firstResponses).ToArray(), new[] { 2.0, 3.8, 4.4 }, new[] { 4.0, 8.4, 7.6 });
 
             var curve = Calibration.CreateCalibrationCurve(levels, RegressionMethod.Linear, Origin.Nonzero, Weighting.OneOverSigma2);
 

@@ -1,5 +1,7 @@
 namespace ThermoFisher.CommonCore.Regression.Tests
 {
+    using System.Linq;
+
     using Xunit;
 
     public class StatisticsTests
@@ -23,6 +25,10 @@ namespace ThermoFisher.CommonCore.Regression.Tests
         {
             Assert.Equal(47.140452, Statistics.PercentRelativeStandardDeviation(new[] { 2.0, 4 }), 6);
             Assert.Equal(0, Statistics.PercentRelativeStandardDeviation(new[] { 3.0 }));
+            Assert.Equal(0, Statistics.PercentRelativeStandardDeviation(new[] { 1.3, 1.3, 1.3 }));
+            // n * (n - 1) is past int.MaxValue here.
+            var alternating = Enumerable.Range(0, 50000).Select(i => i % 2 == 0 ? 2.0 : 4).ToArray();
+            Assert.Equal(33.333667, Statistics.PercentRelativeStandardDeviation(alternating), 6);
         }
     }
 }
