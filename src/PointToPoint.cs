@@ -49,15 +49,15 @@ namespace ThermoFisher.CommonCore.Regression
             var x2 = X[i];
             var y2 = Y[i];
             var run = x2 - x1;
-            var rise = 0.0;
+            var responseRatio = 0.0;
             // Two points with the same amount give a vertical segment; 0 is returned instead of
             // dividing by a near-zero run.
             if (Math.Abs(run) > Smidge)
             {
                 // Example: points (1, 10) and (3, 30) with amount 2 give 10 + 20 * 1 / 2 = 20.
-                rise = y1 + (y2 - y1) * (amount - x1) / run;
+                responseRatio = y1 + (y2 - y1) * (amount - x1) / run;
             }
-            return rise;
+            return responseRatio;
         }
 
 
@@ -89,13 +89,13 @@ namespace ThermoFisher.CommonCore.Regression
             var x2 = X[i];
             var y2 = Y[i];
             var rise = y2 - y1;
-            var run = 0.0;
+            var amount = 0.0;
             // A flat segment (equal responses) has no unique amount, so 0 is returned.
             if (Math.Abs(rise) > Smidge)
             {
-                run = x1 + (x2 - x1) * (responseRatio - y1) / rise;
+                amount = x1 + (x2 - x1) * (responseRatio - y1) / rise;
             }
-            return run;
+            return amount;
         }
 
 
