@@ -108,10 +108,10 @@ namespace ThermoFisher.CommonCore.Regression
             if (amount > Smidge)
             {
                 var x = Math.Log10(amount);
-                var tmp = this.A0 + (this.A1 * x) + (this.A2 * x * x);
+                var logResponse = this.A0 + (this.A1 * x) + (this.A2 * x * x);
                 // log10 y = A0 + A1·log x + A2·log² x. With A0=1, A1=1, A2=0 and amount 10, this
                 // gives 100.
-                return Math.Pow(10.0, tmp);
+                return Math.Pow(10.0, logResponse);
             }
 
             // Amounts at or below Smidge have no logarithm; they return 0 and clear Ok.
@@ -125,14 +125,14 @@ namespace ThermoFisher.CommonCore.Regression
             {
                 // Solves in log space. The log of the maximum base amount is passed to
                 // FindXGivenY.
-                var tmp = this.FindXGivenY(Math.Log10(responseRatio), Math.Log10(this.MaximumBaseAmount));
-                if (tmp == 0)
+                var logAmount = this.FindXGivenY(Math.Log10(responseRatio), Math.Log10(this.MaximumBaseAmount));
+                if (logAmount == 0)
                 {
                     // A result of 0 from FindXGivenY is returned as 0 rather than as 10^0 = 1.
                     return 0;
                 }
 
-                return Math.Pow(10.0, tmp);
+                return Math.Pow(10.0, logAmount);
             }
 
             this.Ok = false;
