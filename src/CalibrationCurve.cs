@@ -214,11 +214,10 @@ namespace ThermoFisher.CommonCore.Regression
                 }
 
                 var list = new CalibrationCurvePoint[requiredPoints];
-                var tmp = 0;
                 for (var i = 0; i < numPointsGen; i++)
                 {
                     var amount = i * delta;
-                    list[tmp++] = new CalibrationCurvePoint
+                    list[i] = new CalibrationCurvePoint
                     {
                         Amount = amount,
                         Response = this.PredictedResponseRatio(amount)
@@ -226,7 +225,7 @@ namespace ThermoFisher.CommonCore.Regression
                 }
 
                 // Add last point on curve, just at the maximum value of amount.
-                list[tmp] = useMaxValue ? new CalibrationCurvePoint
+                list[numPointsGen] = useMaxValue ? new CalibrationCurvePoint
                 {
                     Amount = maxValue,
                     Response = this.PredictedResponseRatio(maxValue)
