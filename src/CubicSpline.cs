@@ -199,8 +199,8 @@ namespace ThermoFisher.CommonCore.Regression
             {
                 if (Math.Abs(this.Y[1] - this.Y[0]) > Smidge)
                 {
-                    var is0 = (this.X[1] - this.X[0]) / (this.Y[1] - this.Y[0]);
-                    return this.X[0] - ((this.Y[0] - responseRatio) * is0);
+                    var inverseSlope = (this.X[1] - this.X[0]) / (this.Y[1] - this.Y[0]);
+                    return this.X[0] - ((this.Y[0] - responseRatio) * inverseSlope);
                 }
 
                 return this.Failure();
@@ -210,8 +210,8 @@ namespace ThermoFisher.CommonCore.Regression
             {
                 if (Math.Abs(this.Y[this.Intervals] - this.Y[this.Intervals - 1]) > Smidge)
                 {
-                    var is0 = (this.X[this.Intervals] - this.X[this.Intervals - 1]) / (this.Y[this.Intervals] - this.Y[this.Intervals - 1]);
-                    return this.X[this.Intervals] + ((responseRatio - this.Y[this.Intervals]) * is0);
+                    var inverseSlope = (this.X[this.Intervals] - this.X[this.Intervals - 1]) / (this.Y[this.Intervals] - this.Y[this.Intervals - 1]);
+                    return this.X[this.Intervals] + ((responseRatio - this.Y[this.Intervals]) * inverseSlope);
                 }
 
                 return this.Failure();
@@ -292,7 +292,7 @@ namespace ThermoFisher.CommonCore.Regression
                     break;
                 }
             }
-            while (devNew > 1.0e-20);
+            while (devNew > Smidge);
 
             return newAmount;
         }
