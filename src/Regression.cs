@@ -215,36 +215,36 @@ namespace ThermoFisher.CommonCore.Regression
         /// </summary>
         internal void Fit(RegressionMethod curve, Origin origin)
         {
-            var t2 = 0.0; // X
-            var t3 = 0.0; // X^2
-            var t4 = 0.0; // X^3
-            var t5 = 0.0; // X^4
-            var t6 = 0.0; // Y
-            var t7 = 0.0; // X*Y
-            var t8 = 0.0; // X^2*Y
-            var t9 = 0.0; // Y^2
-            double[] aa;
+            var sumX = 0.0;
+            var sumX2 = 0.0;
+            var sumX3 = 0.0;
+            var sumX4 = 0.0;
+            var sumY = 0.0;
+            var sumXY = 0.0;
+            var sumX2Y = 0.0;
+            var sumY2 = 0.0;
+            double[] coefficients;
             // Sum the most common terms in the XPrimeY and XPrimeX matrices
             for (var i = 0; i < Count; i++)
             {
                 var x = X[i];
                 var y = Y[i];
                 var wy = _w[i] * y;
-                t6 += wy;
-                t9 += wy * y;
+                sumY += wy;
+                sumY2 += wy * y;
                 var wx = _w[i] * x;
-                t2 += wx;
-                t7 += wx * y;
+                sumX += wx;
+                sumXY += wx * y;
                 wx *= x;
-                t3 += wx;
-                t8 += wx * y;
+                sumX2 += wx;
+                sumX2Y += wx * y;
                 wx *= x;
-                t4 += wx;
+                sumX3 += wx;
                 wx *= x;
-                t5 += wx;
+                sumX4 += wx;
             }
 
-            aa = null;
+            coefficients = null;
             A1 = A2 = A0 = 0.0;
             switch (curve)
             {
@@ -257,27 +257,27 @@ namespace ThermoFisher.CommonCore.Regression
                         case Origin.Nonzero:
                             // Normal equations for the line: [[sum w, sum wx], [sum wx, sum
                             // wx^2]].
-                            Invert2By2XPrimeX(Count, t2, t2, t3);
-                            FillXPrimeY(t6, t7, 0.0);
-                            aa = new double[2];
-                            MatrixMultiply(_invertedXPrimeX, _xPrimeY, aa);
-                            A0 = aa[0];
-                            A1 = aa[1];
+                            Invert2By2XPrimeX(Count, sumX, sumX, sumX2);
+                            FillXPrimeY(sumY, sumXY, 0.0);
+                            coefficients = new double[2];
+                            MatrixMultiply(_invertedXPrimeX, _xPrimeY, coefficients);
+                            A0 = coefficients[0];
+                            A1 = coefficients[1];
                             break;
                         case Origin.AmountOffsetZero:
                             // XPrimeX now a 1 by 1
-                            if (Math.Abs(t3) > Smidge)
+                            if (Math.Abs(sumX2) > Smidge)
                             {
-                                _invertedXPrimeX[0][0] = 1.0 / t3;
+                                _invertedXPrimeX[0][0] = 1.0 / sumX2;
                             }
                             else
                             {
                                 Ok = false;
                             }
-                            FillXPrimeY(t7, 0.0, 0.0);
-                            aa = new double[1];
-                            MatrixMultiply(_invertedXPrimeX, _xPrimeY, aa);
-                            A1 = aa[0];
+                            FillXPrimeY(sumXY, 0.0, 0.0);
+                            coefficients = new double[1];
+                            MatrixMultiply(_invertedXPrimeX, _xPrimeY, coefficients);
+                            A1 = coefficients[0];
                             break;
                     }
                     break;
@@ -289,22 +289,22 @@ namespace ThermoFisher.CommonCore.Regression
                         default:
                         case Origin.Nonzero:
                             // The 3x3 normal matrix is built from sums of w*x^0 through w*x^4.
-                            Invert3By3XPrimeX(Count, t2, t3, t2, t3, t4, t3, t4, t5);
-                            FillXPrimeY(t6, t7, t8);
-                            aa = new double[3];
-                            MatrixMultiply(_invertedXPrimeX, _xPrimeY, aa);
-                            A0 = aa[0];
-                            A1 = aa[1];
-                            A2 = aa[2];
+                            Invert3By3XPrimeX(Count, sumX, sumX2, sumX, sumX2, sumX3, sumX2, sumX3, sumX4);
+                            FillXPrimeY(sumY, sumXY, sumX2Y);
+                            coefficients = new double[3];
+                            MatrixMultiply(_invertedXPrimeX, _xPrimeY, coefficients);
+                            A0 = coefficients[0];
+                            A1 = coefficients[1];
+                            A2 = coefficients[2];
                             break;
                         case Origin.AmountOffsetZero:
                             // XPrimeX now a 2 by 2 
-                            Invert2By2XPrimeX(t3, t4, t4, t5);
-                            FillXPrimeY(t7, t8, 0.0);
-                            aa = new double[2];
-                            MatrixMultiply(_invertedXPrimeX, _xPrimeY, aa);
-                            A1 = aa[0];
-                            A2 = aa[1];
+                            Invert2By2XPrimeX(sumX2, sumX3, sumX3, sumX4);
+                            FillXPrimeY(sumXY, sumX2Y, 0.0);
+                            coefficients = new double[2];
+                            MatrixMultiply(_invertedXPrimeX, _xPrimeY, coefficients);
+                            A1 = coefficients[0];
+                            A2 = coefficients[1];
                             break;
                     }
                     break;
@@ -314,18 +314,18 @@ namespace ThermoFisher.CommonCore.Regression
                 // Total sum of squares about the mean: sum(wy^2) - N * mean^2. The unweighted
                 // count is used here, which relies on the weights being normalized to sum to
                 // Count.
-                var t1 = t6 / Count;  // sum(Y)/N
-                var sSum = t9 - Count * t1 * t1;
+                var meanY = sumY / Count;
+                var sSum = sumY2 - Count * meanY * meanY;
 
                 // Residual sum of squares is computed as Y'WY - a'X'WY, the closed form for a
                 // least-squares solution.
-                var eSum = t9;  // Y*Y
+                var eSum = sumY2;
 
-                if (aa != null)
+                if (coefficients != null)
                 {
-                    for (var i = 0; i < aa.Length; i++)
+                    for (var i = 0; i < coefficients.Length; i++)
                     {
-                        eSum -= aa[i] * XPrimeY[i];
+                        eSum -= coefficients[i] * XPrimeY[i];
                     }
                     // Rounding can make the residual slightly negative or tiny; any value below
                     // 1e-10 is clamped to 0.
@@ -339,9 +339,9 @@ namespace ThermoFisher.CommonCore.Regression
                 // is an error except for a single-point fit through zero.
                 if (Math.Abs(sSum) < Smidge)
                 {
-                    if (aa != null && Math.Abs(eSum) > Smidge)
+                    if (coefficients != null && Math.Abs(eSum) > Smidge)
                     {
-                        if (aa.Length > 1 || Count > 1 || origin != Origin.AmountOffsetZero)
+                        if (coefficients.Length > 1 || Count > 1 || origin != Origin.AmountOffsetZero)
                         {
                             throw new AnalysisException(Resources.CannotCreateCurveExceptionMessage);
                         }
@@ -380,29 +380,29 @@ namespace ThermoFisher.CommonCore.Regression
             }
             // now check for closest in distance from maximumReasonable
             var s = Math.Sqrt(radicand);
-            var t1 = (-A1 - s) / (2 * A2);
-            var t2 = (-A1 + s) / (2 * A2);
+            var root1 = (-A1 - s) / (2 * A2);
+            var root2 = (-A1 + s) / (2 * A2);
             double distanceFromReasonable1;
-            if (t1 < 0)
+            if (root1 < 0)
             {
-                distanceFromReasonable1 = -t1;
+                distanceFromReasonable1 = -root1;
             }
-            else if (t1 > maximumReasonable)
+            else if (root1 > maximumReasonable)
             {
-                distanceFromReasonable1 = t1 - maximumReasonable;
+                distanceFromReasonable1 = root1 - maximumReasonable;
             }
             else
             {
                 distanceFromReasonable1 = 0.0;
             }
             double distanceFromReasonable2;
-            if (t2 < 0)
+            if (root2 < 0)
             {
-                distanceFromReasonable2 = -t2;
+                distanceFromReasonable2 = -root2;
             }
-            else if (t2 > maximumReasonable)
+            else if (root2 > maximumReasonable)
             {
-                distanceFromReasonable2 = t2 - maximumReasonable;
+                distanceFromReasonable2 = root2 - maximumReasonable;
             }
             else
             {
@@ -410,13 +410,13 @@ namespace ThermoFisher.CommonCore.Regression
             }
             if (distanceFromReasonable1 < distanceFromReasonable2)
             {
-                return t1;
+                return root1;
             }
             if (distanceFromReasonable1 > distanceFromReasonable2)
             {
-                return t2;
+                return root2;
             }
-            return t1 < t2 ? t1 : t2;
+            return root1 < root2 ? root1 : root2;
         }
 
         protected double Failure()
