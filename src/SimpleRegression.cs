@@ -17,20 +17,20 @@ namespace ThermoFisher.CommonCore.Regression
         /// Chooses the weighting scheme. Anything other than None is normalized, so the weights
         /// average 1.
         /// </summary>
-        private Weighting WeightingIndex { get; set; }
+        private Weighting WeightingScheme { get; set; }
 
         public SimpleRegression(ReadOnlyCollection<ILevelReplicates> calibrationLevels, RegressionMethod curve, Origin origin, Weighting weighting)
                                  : base(calibrationLevels, curve, origin)
         {
-            WeightingIndex = weighting;
+            WeightingScheme = weighting;
             if (!Ok) return;
             try
             {
-                if (WeightingIndex != Weighting.None)
+                if (WeightingScheme != Weighting.None)
                 {
                     // Weights depend on replicate spread, so the original levels are read again
                     // instead of only X and Y.
-                    if (WeightingIndex == Weighting.OneOverSigma2)
+                    if (WeightingScheme == Weighting.OneOverSigma2)
                     {
                         BuildOneOverSigma2Weights(calibrationLevels, origin);
                     }
@@ -70,7 +70,7 @@ namespace ThermoFisher.CommonCore.Regression
             {
                 var amount = X[i];
                 var responseRatio = Y[i];
-                switch (WeightingIndex)
+                switch (WeightingScheme)
                 {
                     case Weighting.OneOverX:
                         if (Math.Abs(amount) > Smidge)
@@ -148,8 +148,8 @@ namespace ThermoFisher.CommonCore.Regression
                     var residualsSquared = 0.0;
                     for (var i = at - count; i < at; i++)
                     {
-                        var testMean = Y[i] - responseMean;
-                        residualsSquared += testMean * testMean;
+                        var residual = Y[i] - responseMean;
+                        residualsSquared += residual * residual;
                     }
                     if (residualsSquared == 0.0)
                     {
