@@ -52,12 +52,12 @@ namespace ThermoFisher.CommonCore.Regression
             // Distances are scaled by the full amount range, so a point at the far end of the
             // range gets weight 0.
             var xRange = this.MaximumBaseAmount - this.MinimumBaseAmount;
-            double rs, xsum, x2sum, ysum, xysum, x;
+            double weightSum, xsum, x2sum, ysum, xysum, x;
 
             // fails when all X values are the same
             if (Math.Abs(xRange) > Smidge)
             {
-                rs = xsum = x2sum = ysum = xysum = 0.0;
+                weightSum = xsum = x2sum = ysum = xysum = 0.0;
                 for (var i = 0; i < this.Count; i++)
                 {
                     x = this.X[i];
@@ -72,26 +72,26 @@ namespace ThermoFisher.CommonCore.Regression
                     // add tot he summation values
                     if (weightingFactor > 0.0)
                     {
-                        rs += weightingFactor;
-                        var tt = weightingFactor * x;
-                        xsum += tt;
-                        x2sum += tt * x;
+                        weightSum += weightingFactor;
+                        var weightedX = weightingFactor * x;
+                        xsum += weightedX;
+                        x2sum += weightedX * x;
                         var y = this.Y[i];
                         ysum += weightingFactor * y;
-                        xysum += tt * y;
+                        xysum += weightedX * y;
                     }
                 }
 
                 // calclate linear factors using weights as limits and predict
-                if (Math.Abs(rs) > Smidge)
+                if (Math.Abs(weightSum) > Smidge)
                 {
-                    var xMean = xsum / rs;
-                    var yMean = ysum / rs;
-                    if (Math.Abs(x2sum - (xsum * xsum / rs)) > Smidge)
+                    var xMean = xsum / weightSum;
+                    var yMean = ysum / weightSum;
+                    if (Math.Abs(x2sum - (xsum * xsum / weightSum)) > Smidge)
                     {
                         // Slope is stored on the object as a side effect, and PredictedAmount
                         // reads it as the Newton derivative.
-                        this.Slope = (xysum - (xsum * ysum / rs)) / (x2sum - (xsum * xsum / rs));
+                        this.Slope = (xysum - (xsum * ysum / weightSum)) / (x2sum - (xsum * xsum / weightSum));
                         return yMean + (this.Slope * (amount - xMean));
                     }
                 }
