@@ -34,8 +34,8 @@ namespace ThermoFisher.CommonCore.Regression
             // -1 works as a "no group yet" marker because real base amounts are non-negative. A
             // negative base amount would drop its group.
             var amountHold = -1.0;
-            var addHold = 0.0;
-            var responseHold = 0.0;
+            var amountSum = 0.0;
+            var responseSum = 0.0;
             var count = 0;
             var levelIndex = 0;
             var replicateIndex = 0;
@@ -45,27 +45,27 @@ namespace ThermoFisher.CommonCore.Regression
             {
                 if (baseAmount == amountHold)
                 {
-                    addHold += amount;
-                    responseHold += responseRatio;
+                    amountSum += amount;
+                    responseSum += responseRatio;
                     count++;
                     continue;
                 }
                 if (amountHold >= 0.0)
                 {
-                    X[Count] = addHold / count;
-                    Y[Count] = responseHold / count;
+                    X[Count] = amountSum / count;
+                    Y[Count] = responseSum / count;
                     Count++;
                 }
                 amountHold = baseAmount;
-                addHold = amount;
-                responseHold = responseRatio;
+                amountSum = amount;
+                responseSum = responseRatio;
                 count = 1;
             }
             // Flushes the last group, which the loop never closes itself.
             if (count != 0)
             {
-                X[Count] = addHold / count;
-                Y[Count] = responseHold / count;
+                X[Count] = amountSum / count;
+                Y[Count] = responseSum / count;
                 Count++;
             }
             if (Count < 2)
