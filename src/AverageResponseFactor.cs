@@ -39,10 +39,10 @@ namespace ThermoFisher.CommonCore.Regression
           : base(calibrationLevels)
         {
             double sumOfFractions = 0;
-            int noOfLevel = 0;
-            int noOfReplicate = 0;
+            int levelIndex = 0;
+            int replicateIndex = 0;
             // Walks every included replicate; the two counters carry the position between calls.
-            while (Regression.CalGetIncluded(calibrationLevels, ref noOfLevel, ref noOfReplicate, out _, out var amount, out var response))
+            while (Regression.CalGetIncluded(calibrationLevels, ref levelIndex, ref replicateIndex, out _, out var amount, out var response))
             {
                 // Reject to prevent divide by zero.
                 if (amount < CalibrationCurve.Smidge)
